@@ -1,0 +1,9 @@
+namespace PM5000ET.Core.Types
+{
+    /// <summary>
+    /// Adds no members; all behaviour comes from DetectorMaskValue.
+    /// </summary>
+    public class PortValue : DetectorMaskValue
+    {
+    }
+}
