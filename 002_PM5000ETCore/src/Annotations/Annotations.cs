@@ -186,4 +186,21 @@ namespace PM5000ET.Core.Annotations
         /// </summary>
         WithMembers = Itself | Members
     }
+
+    /// <summary>
+    /// Marks a method that raises INotifyPropertyChanged.PropertyChanged for the property named by
+    /// its string parameter.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
+    {
+        public NotifyPropertyChangedInvocatorAttribute() { }
+
+        public NotifyPropertyChangedInvocatorAttribute(string parameterName)
+        {
+            ParameterName = parameterName;
+        }
+
+        public string ParameterName { get; private set; }
+    }
 }

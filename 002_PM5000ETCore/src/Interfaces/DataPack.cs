@@ -9,12 +9,32 @@ namespace PM5000ET.Core.Interfaces
         None,
         Single,
         File,
-        History
+        History,
+        Text,
+        ByteWithLog
     }
     public enum CommandMode
     {
         Read,
         Write,
         Exec
+    }
+    /// <summary>
+    /// One query to the monitor and, once answered, its reply: the reply line for Single, the
+    /// list of lines for File and History.
+    /// </summary>
+    public class DataPack
+    {
+        public DataPack(string query, ReplyType typeCommand, CommandMode mode)
+        {
+            Query = query;
+            TypeCommand = typeCommand;
+            Mode = mode;
+        }
+
+        public string Query { get; private set; }
+        public ReplyType TypeCommand { get; private set; }
+        public CommandMode Mode { get; private set; }
+        public object Reply { get; set; }
     }
 }

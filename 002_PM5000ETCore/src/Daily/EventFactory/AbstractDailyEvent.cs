@@ -57,6 +57,22 @@ namespace PM5000ET.Core.Daily.EventFactory
             _timeLabel = dt;
         }
 
+        /// <summary>
+        /// A daily line is comma-separated: sequence number, code, the code's own fields, then time
+        /// (HH-mm-ss.fff), status word and tampers. The code's own fields:
+        /// <list type="bullet">
+        /// <item>GA GE NA NE GS GP NS NP GH GL NH NL GB NB, WGC WNC WGM WNM WGA WNA (MDataEvent):
+        /// detectors 1-4 of the channel (G gamma, N neutron); the sums come from the masks.</item>
+        /// <item>GX: occupancy counter. SP: speed. DT: one temperature a sensor.</item>
+        /// <item>DS: enabled detectors mask (bits 0-7 = addresses 0..7).</item>
+        /// <item>WS: StateLDS, LDSProcess, percent, seconds left.</item>
+        /// <item>FAT: occupancies, gamma alarms, neutron alarms.</item>
+        /// <item>WD: detector address, percent, WDState.</item>
+        /// <item>DET: one DETStatus a detector address from 0. DEt and CLB: percent.</item>
+        /// <item>TT TC VA TA: none.</item>
+        /// </list>
+        /// Example: "17,GB,120,118,0,0,10-15-02.250,0,0".
+        /// </summary>
         public static AbstractDailyEvent NewInstance(string daily,MDataEventSettings sett)
         {
             var ss = daily.Split(',');
