@@ -283,6 +283,7 @@ namespace PM5000ET.Core
             var reply = dp.Reply.ToString();
             if(reply == "Er" || reply == "Err")
             {
+                _readError = true;
                 row.Error = true;
                 row.AcceptChanges();
                 return row;
