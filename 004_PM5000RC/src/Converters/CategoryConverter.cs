@@ -27,7 +27,7 @@ namespace PM5000RC.Converters
                         return Resources.CategoryConverter_Convert_Camera;
                     case ECategory.Alarm:
                         return Resources.CategoryConverter_Convert_Alarm;
-                    case ECategory.CAS:
+                    case ECategory.Cas:
                         return Resources.CategoryConverter_Convert_CAS;
                     case ECategory.Network:
                         return Resources.CategoryConverter_Convert_Network;

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Windows.Input;
 using LightMVVM.Helpers;
 using LightMVVM.ViewModels;
-using LightMVVM.ViewModels.Dialog;
 using PM5000ET.Core;
 using PM5000ET.Core.Daily;
 using PM5000ET.Core.Interfaces;
@@ -50,13 +49,13 @@ namespace PM5000RC.ViewModels
             SelectedItem = this;
 
             CurrentOperation = Resources.HostFormViewModel__channel_OnOpen_Initialising_components___;
-            // Finds the detectors over the channel and fills Commands._detectors, which the
+            // Finds the detectors over the channel and fills PM5000ET.Core.Commands._detectors, which the
             // detector entries, firmware and detector tests below read.
-            Commands.FindDetectors(daily.Channel);
+            PM5000ET.Core.Commands.FindDetectors(daily.Channel);
 
             // The detector search may have left the channel closed; stop before building pages on
             // a dead link.
-            if (daily.Channel.Status != ChanelStatus.Opened)
+            if (daily.Channel.Status != ChanelStatus.Connected)
                 throw new Exception(Resources.ConfigurationViewModel_ConfigurationViewModel_Monitor_not_response_);
 
             // Controller, gamma, neutron and traffic light entries are added for every connection
@@ -199,7 +198,7 @@ namespace PM5000RC.ViewModels
                                           Filename = Resources.CameraFile
                                       });
                 // One entry per detector found, with the detector number as its address.
-                foreach (byte d in Commands._detectors)
+                foreach (byte d in PM5000ET.Core.Commands._detectors)
                 {
                     Configuration.Add(new BConfiguration
                                           {
@@ -226,11 +225,11 @@ namespace PM5000RC.ViewModels
 
             // Checked again after the first pages are built, before firmware and the tests that
             // need the detector list.
-            if (daily.Channel.Status != ChanelStatus.Opened)
+            if (daily.Channel.Status != ChanelStatus.Connected)
                 throw new Exception(Resources.ConfigurationViewModel_ConfigurationViewModel_Monitor_not_response_);
 
-            Children.Add(new FirmwareViewModel(this, daily, Commands._detectors){Icon = "/PM5000RC;component/IMG/Menu/Firmware.png", Active = false});
-            Children.Add(new DetectorsTestViewModel(this, daily, Commands._detectors){Icon = "/PM5000RC;component/IMG/Menu/DetectorTest.png", Active = false});
+            Children.Add(new FirmwareViewModel(this, daily, PM5000ET.Core.Commands._detectors){Icon = "/PM5000RC;component/IMG/Menu/Firmware.png", Active = false});
+            Children.Add(new DetectorsTestViewModel(this, daily, PM5000ET.Core.Commands._detectors){Icon = "/PM5000RC;component/IMG/Menu/DetectorTest.png", Active = false});
             Children.Add(new FalseAlarmTestViewModel(this, daily){Icon = "/PM5000RC;component/IMG/Menu/AlarmTest.png", Active = false});
 
             // Refreshing starts only after every page has been built and subscribed.

@@ -62,13 +62,13 @@ namespace PM5000RC.ViewModels
             // Test may start only over a working channel and while the device does not report the
             // test as running.
             return _daily != null &&
-                _daily.Channel.Status == PM5000ET.Core.Interfaces.ChanelStatus.Work &&
+                _daily.Channel.Status == PM5000ET.Core.Interfaces.ChanelStatus.Connected &&
                 !IsRunning;
         }
 
         private void OnStartTest()
         {
-            RunOperation(()=>Commands.StartDetectorsTest(_daily.Channel));
+            RunOperation(()=>PM5000ET.Core.Commands.StartDetectorsTest(_daily.Channel));
         }
 
         private void GetData(object o, AbstractDailyEvent abstractDailyEvent)

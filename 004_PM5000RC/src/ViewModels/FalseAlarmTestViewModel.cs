@@ -88,25 +88,25 @@ namespace PM5000RC.ViewModels
         private bool OnCanStartTest()
         {
             return Model!=null &&  _daily!=null &&
-                _daily.Channel.Status == PM5000ET.Core.Interfaces.ChanelStatus.Work &&
+                _daily.Channel.Status == PM5000ET.Core.Interfaces.ChanelStatus.Connected &&
                 !IsRunning;
         }
 
         private void OnStartTest()
         {
-            RunOperation(()=>Commands.StartFalseAlarmTest(_daily.Channel));
+            RunOperation(()=>PM5000ET.Core.Commands.StartFalseAlarmTest(_daily.Channel));
         }
 
         private bool OnCanStopTest()
         {
             return Model!=null && _daily!=null &&
-                _daily.Channel.Status == PM5000ET.Core.Interfaces.ChanelStatus.Work &&
+                _daily.Channel.Status == PM5000ET.Core.Interfaces.ChanelStatus.Connected &&
                 IsRunning;
         }
 
         private void OnStopTest()
         {
-            RunOperation(()=>Commands.StopFalseAlarmTest(_daily.Channel));
+            RunOperation(()=>PM5000ET.Core.Commands.StopFalseAlarmTest(_daily.Channel));
         }
 
         /// <summary>

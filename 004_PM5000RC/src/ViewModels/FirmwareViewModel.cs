@@ -118,7 +118,7 @@ namespace PM5000RC.ViewModels
                 _are = new AutoResetEvent(false);
                 foreach (var fromDet in Detectors.Where(x => x.Value))
                 {
-                    Commands.StartDetectorRewriting(Daily.Channel, fromDet.Key);
+                    PM5000ET.Core.Commands.StartDetectorRewriting(Daily.Channel, fromDet.Key);
                     // Blocks with no timeout until the device reports completion; without a final
                     // state for a detector the loop never resumes.
                     _are.WaitOne();
@@ -130,7 +130,7 @@ namespace PM5000RC.ViewModels
         {
             return Daily!=null &&
                 Daily.Channel!=null &&
-                Daily.Channel.Status == PM5000ET.Core.Interfaces.ChanelStatus.Work && IsWriting;
+                Daily.Channel.Status == PM5000ET.Core.Interfaces.ChanelStatus.Connected && IsWriting;
         }
 
         /// <summary>
@@ -142,7 +142,7 @@ namespace PM5000RC.ViewModels
             RunOperation(()=> 
             {
                 CurrentOperation = @"Clearing Buffer...";
-                Commands.ClearFlashMemoryBuffer(Daily.Channel);
+                PM5000ET.Core.Commands.ClearFlashMemoryBuffer(Daily.Channel);
             });
         }
 
@@ -151,7 +151,7 @@ namespace PM5000RC.ViewModels
             return FirmwareBuffer != null && FirmwareBuffer.Any() &&
                 Daily!=null &&
                 Daily.Channel!=null &&
-                Daily.Channel.Status == PM5000ET.Core.Interfaces.ChanelStatus.Work && !IsWriting;
+                Daily.Channel.Status == PM5000ET.Core.Interfaces.ChanelStatus.Connected && !IsWriting;
         }
 
         private void OnUploadFirmware()
@@ -161,12 +161,12 @@ namespace PM5000RC.ViewModels
             RunOperation(()=>
                 {
                     CurrentOperation = @"Init Memory";
-                    Commands.InitMemory(Daily.Channel);
+                    PM5000ET.Core.Commands.InitMemory(Daily.Channel);
                 }, 
                 ()=> RunOperation(()=>
                 {
                     CurrentOperation = @"Uploading Firmware...";
-                    Commands.WriteFirmwareBuffer(Daily.Channel, FirmwareBuffer);
+                    PM5000ET.Core.Commands.WriteFirmwareBuffer(Daily.Channel, FirmwareBuffer);
                     }, null, OnClearBuffer),
                 ()=> RunOperation(OnClearBuffer));
         }
@@ -224,7 +224,7 @@ namespace PM5000RC.ViewModels
 
                 // Only final states release the waiting rewrite loop; intermediate states keep it
                 // blocked.
-                if ((_state == WDState.WriteOk || _state == WDState.WriteError) && _are != null)
+                if ((_state == WDState.Ok || _state == WDState.Er) && _are != null)
                     _are.Set();
 
                 RaisePropertyChanged(() => State);
@@ -280,7 +280,7 @@ namespace PM5000RC.ViewModels
             Filename = dialog.FileName;
             
             // Upload becomes available only when this returns a non-empty buffer.
-            FirmwareBuffer = Commands.UnpackFirmware(Filename);
+            FirmwareBuffer = PM5000ET.Core.Commands.UnpackFirmware(Filename);
         }
 
         public override void Dispose()

@@ -50,7 +50,7 @@ namespace PM5000RC.ViewModels
               IsConnected = true;
               // The daily file must exist before the status and configuration views, since both
               // are built over it.
-              _daily = Commands.GetDailyFile(Channel);
+              _daily = PM5000ET.Core.Commands.GetDailyFile(Channel);
               this.StatusVM = new StatusViewModel(this, _daily);
               Context = new ConfigurationViewModel(this, _daily, StatusVM, CurrentSettings);
           }, () =>
@@ -60,7 +60,7 @@ namespace PM5000RC.ViewModels
           {
               // Failure path: OnClose tears down the channel and views, and Disconnect then runs
               // only if the channel still reports Opened.
-              this.AddToLogFile(Resources.HostFormViewModel__channel_OnOpen_Connection_error_);
+              this.AddToLogFile("ERROR", Resources.HostFormViewModel__channel_OnOpen_Connection_error_);
               this.OnClose(null, null);
               if (Disconnect.CanExecute(null))
                   Disconnect.Execute(null);
@@ -81,7 +81,7 @@ namespace PM5000RC.ViewModels
 
         private bool OnCanDisconnect()
         {
-            return Channel != null && Channel.Status == ChanelStatus.Opened;
+            return Channel != null && Channel.Status == ChanelStatus.Connected;
         }
 
         private void OnDisonnect()
@@ -108,7 +108,7 @@ namespace PM5000RC.ViewModels
         {
 
             if (pack.TypeCommand == ReplyType.Text)
-                AddToLogFile(pack.Reply.ToString());
+                AddToLogFile("", pack.Reply.ToString());
 
             if (pack.TypeCommand == ReplyType.ByteWithLog)
             {
@@ -116,7 +116,7 @@ namespace PM5000RC.ViewModels
                 // message log even when daily saving is off.
                 foreach (var s in (IEnumerable<string>)pack.Reply)
                 {
-                    AddToLogFile(s);
+                    AddToLogFile("", s);
 
                 }
                 if (!Settings.Default.DaylySaveEnabled) return;

@@ -28,7 +28,7 @@ namespace PM5000RC.ViewModels
         {
             this.Daily = daily;
             _currentSettings = cs;
-            var detectors = Commands._detectors;
+            var detectors = PM5000ET.Core.Commands._detectors;
             var markedProfiles = _currentSettings.Profiles;
             if (detectors.Any(x => x <= 3))
             {
@@ -40,8 +40,8 @@ namespace PM5000RC.ViewModels
             }
             if (detectors.Any(x => x > 3))
             {
-                var d = detectors.Where(x => x > 3).Select(gd => new DetVal() {Index = gd - 4, Value = 0, Name = string.Format(Resources.MonitorDetectorName + " {0}", gd - 4),AddProfile = AddProfile, RemoveProfile = RemoveProfile, Type = TypeChanel.Neutron});
-                NValues = new ObservableCollection<DetVal>(d) { new DetVal() { Name = Resources.MonitorSumName + " 1", Value = 0, Index = 4, AddProfile = AddProfile, RemoveProfile = RemoveProfile, Type = TypeChanel.Neutron }, new DetVal() { Name = Resources.MonitorSumName + " 2", Value = 0, Index = 5, AddProfile = AddProfile, RemoveProfile = RemoveProfile, Type = TypeChanel.Neutron }, new DetVal() { Name = Resources.MonitorSumName + " 3", Value = 0, Index = 6, AddProfile = AddProfile, RemoveProfile = RemoveProfile, Type = TypeChanel.Neutron } };
+                var d = detectors.Where(x => x > 3).Select(gd => new DetVal() {Index = gd - 4, Value = 0, Name = string.Format(Resources.MonitorDetectorName + " {0}", gd - 4),AddProfile = AddProfile, RemoveProfile = RemoveProfile, Type = TypeChanel.Neutrone});
+                NValues = new ObservableCollection<DetVal>(d) { new DetVal() { Name = Resources.MonitorSumName + " 1", Value = 0, Index = 4, AddProfile = AddProfile, RemoveProfile = RemoveProfile, Type = TypeChanel.Neutrone }, new DetVal() { Name = Resources.MonitorSumName + " 2", Value = 0, Index = 5, AddProfile = AddProfile, RemoveProfile = RemoveProfile, Type = TypeChanel.Neutrone }, new DetVal() { Name = Resources.MonitorSumName + " 3", Value = 0, Index = 6, AddProfile = AddProfile, RemoveProfile = RemoveProfile, Type = TypeChanel.Neutrone } };
             }
             if (GValues != null || NValues != null)
                 Profiles = new ObservableCollection<ProfileViewModel>();
@@ -131,7 +131,7 @@ namespace PM5000RC.ViewModels
                     }
                    
                     break;
-                case TypeChanel.Neutron:
+                case TypeChanel.Neutrone:
                     foreach (var detVal in NValues)
                     {
                         detVal.Value = mdata.Values[detVal.Index];
@@ -146,7 +146,7 @@ namespace PM5000RC.ViewModels
         /// <summary>
         /// The tab is enabled only while the daily file's channel is open.
         /// </summary>
-        public override bool Enabled => Daily.Channel != null && Daily.Channel.Status==ChanelStatus.Opened;
+        public override bool Enabled => Daily.Channel != null && Daily.Channel.Status==ChanelStatus.Connected;
 
         public DailyFile Daily
         {

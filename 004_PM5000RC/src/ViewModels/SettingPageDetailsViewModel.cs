@@ -31,7 +31,7 @@ namespace PM5000RC.ViewModels
 		/// </summary>
 		private bool OnCanRefresh()
 		{
-			return Model != null && Model.Channel.Status == ChanelStatus.Open;
+			return Model != null && Model.Channel.Status == ChanelStatus.Connected;
 		}
 
 		private void OnRefresh()

@@ -46,8 +46,8 @@ namespace PM5000RC.ViewModels
         public IEnumerable<Commands> Items
         {
             get { return _items; }
-            // Rebuilds Cats from scratch on every assignment, in the fixed order CONTROL, GEODIST,
-            // SPEED, DETECTORS, CLOUD. A category with no commands gets no group. Commands of any
+            // Rebuilds Cats from scratch on every assignment, in the fixed order General, Network,
+            // Alarm, Detector, Camera. A category with no commands gets no group. Commands of any
             // other category stay in Items but appear in no group. A null value leaves Cats empty
             // rather than null.
             set
@@ -56,30 +56,30 @@ namespace PM5000RC.ViewModels
                 _cats = new List<Categories>();
                 if (value != null)
                 {
-                    IEnumerable<Commands> c = value.Where(x => x.Category == ECategory.CONTROL);
+                    IEnumerable<Commands> c = value.Where(x => x.Category == ECategory.General);
                     if (c.Any())
                     {
-                        _cats.Add(new Categories(ECategory.CONTROL, c));
+                        _cats.Add(new Categories(ECategory.General, c));
                     }
-                     c = value.Where(x => x.Category == ECategory.ECATEGORY_GEODIST);
+                     c = value.Where(x => x.Category == ECategory.Network);
                     if (c.Any())
                     {
-                        _cats.Add(new Categories(ECategory.ECATEGORY_GEODIST, c));
+                        _cats.Add(new Categories(ECategory.Network, c));
                     }
-                     c = value.Where(x => x.Category == ECategory.ECATEGORY_SPEED);
+                     c = value.Where(x => x.Category == ECategory.Alarm);
                     if (c.Any())
                     {
-                        _cats.Add(new Categories(ECategory.ECATEGORY_SPEED, c));
+                        _cats.Add(new Categories(ECategory.Alarm, c));
                     }
-                     c = value.Where(x => x.Category == ECategory.ECATEGORY_DETECTORS);
+                     c = value.Where(x => x.Category == ECategory.Detector);
                     if (c.Any())
                     {
-                        _cats.Add(new Categories(ECategory.ECATEGORY_DETECTORS, c));
+                        _cats.Add(new Categories(ECategory.Detector, c));
                     }
-                     c = value.Where(x => x.Category == ECategory.ECATEGORY_CLOUD);
+                     c = value.Where(x => x.Category == ECategory.Camera);
                     if (c.Any())
                     {
-                        _cats.Add(new Categories(ECategory.ECATEGORY_CLOUD, c));
+                        _cats.Add(new Categories(ECategory.Camera, c));
                     }
                 }
                 RaisePropertyChanged(() => Cats);
@@ -137,7 +137,7 @@ namespace PM5000RC.ViewModels
             {
                 // The null check runs first, and All stops at the first failure, so Status is
                 // never read on a null channel. An empty Items disables the command.
-                if (Items.All(x => x.Channel!=null) && Items.All(x => x.Channel.Status == ChanelStatus.READY))
+                if (Items.All(x => x.Channel!=null) && Items.All(x => x.Channel.Status == ChanelStatus.Connected))
                     return true;
             }
             return false;
@@ -148,7 +148,7 @@ namespace PM5000RC.ViewModels
             RunOperation(() =>
             {
                 CurrentOperation = "Synchronize";
-                Commands.Synchronize();
+                PM5000ET.Core.Commands.Synchronize();
             });
         }
 
@@ -190,7 +190,7 @@ namespace PM5000RC.ViewModels
             // Writing needs a READY channel and pending changes. It is also refused while the
             // monitor is in DetectorTest, FalseTest or DetectorsRewrite mode. With no status view
             // model, the mode is not checked.
-            return SelectedItem is Commands && ((Commands)SelectedItem).Channel.Status == ChanelStatus.READY && ((Commands)SelectedItem).HasChanges() && (_status==null || (_status.Mode!=BMode.DetectorTest && _status.Mode!=BMode.FalseTest && _status.Mode != BMode.DetectorsRewrite));
+            return SelectedItem is Commands && ((Commands)SelectedItem).Channel.Status == ChanelStatus.Connected && ((Commands)SelectedItem).HasChanges() && (_status==null || (_status.Mode!=BMode.DetectorTest && _status.Mode!=BMode.FalseTest && _status.Mode != BMode.DetectorsRewrite));
         }
 
         private void OnWriteSelected()
@@ -212,7 +212,7 @@ namespace PM5000RC.ViewModels
         {
             if (Items != null && Items.Any())
             {
-                if (Items.All(x =>x.Channel!=null) && Items.All(x => x.Channel.Status == ChanelStatus.READY) && Items.Any(x => x.HasChanges() ))
+                if (Items.All(x =>x.Channel!=null) && Items.All(x => x.Channel.Status == ChanelStatus.Connected) && Items.Any(x => x.HasChanges() ))
                 {
                     // These are the same mode restrictions as for a single write. The other checks
                     // require every channel to be READY and at least one command to have changes.
@@ -247,7 +247,7 @@ namespace PM5000RC.ViewModels
         {
             if (Items != null && Items.Any())
             {
-                if (Items.All(x => x.Channel != null) && Items.All(x => x.Channel.Status == ChanelStatus.READY))
+                if (Items.All(x => x.Channel != null) && Items.All(x => x.Channel.Status == ChanelStatus.Connected))
                     return true;
             }
             return false;
@@ -272,7 +272,7 @@ namespace PM5000RC.ViewModels
 
         private bool OnCanReadSelected()
         {
-            return SelectedItem != null && SelectedItem is Commands && ((Commands)SelectedItem).Channel.Status == ChanelStatus.READY;
+            return SelectedItem != null && SelectedItem is Commands && ((Commands)SelectedItem).Channel.Status == ChanelStatus.Connected;
         }
 
         private void OnReadSelected()

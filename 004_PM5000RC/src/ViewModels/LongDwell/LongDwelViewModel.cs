@@ -33,11 +33,11 @@ namespace PM5000RC.ViewModels.LongDwell
             // Detector numbers of 3 or below are gamma and above 3 are neutron. A channel view
             // model exists only if at least one detector of that kind is present, so GValues or
             // NValues may stay null.
-            var detectors = Commands._detectors;
+            var detectors = PM5000ET.Core.Commands._detectors;
             if (detectors.Any(x => x <= 3))
                 GValues = new LongDwellChannelViewModel(this, _daily, TypeChanel.Gamma);
             if (detectors.Any(x => x > 3))
-                NValues = new LongDwellChannelViewModel(this, _daily, TypeChanel.Neutron);
+                NValues = new LongDwellChannelViewModel(this, _daily, TypeChanel.Neutrone);
         }
 
         /// <summary>
@@ -61,25 +61,25 @@ namespace PM5000RC.ViewModels.LongDwell
 
 
         /// <summary>
-        /// Background and Measurement are enabled whenever the state is not StateLDSreHalted, and
+        /// Background and Measurement are enabled whenever the state is not Halt, and
         /// Halt only when it is. Until the first WSDailyEvent arrives, the state is the enum's
         /// default value.
         /// </summary>
         private bool OnCanBackground()
         {
-            return _state != StateLDS.StateLDSreHalted;
+            return _state != StateLDS.Halt;
         }
         private void OnBackground()
         {
             RunOperation(() =>
             {
-                Commands.LongDwellBackground(_daily.Channel);
+                PM5000ET.Core.Commands.LongDwellBackground(_daily.Channel);
             });
         }
 
         private bool OnCanMeasurement()
         {
-            return _state != StateLDS.StateLDSreHalted;
+            return _state != StateLDS.Halt;
         }
         private void OnMeasurement()
         {
@@ -91,19 +91,19 @@ namespace PM5000RC.ViewModels.LongDwell
                 NValues.Values.ForEach(x => x.Alarm = false);
             RunOperation(() =>
             {
-                Commands.LongDwellMeasurement(_daily.Channel);
+                PM5000ET.Core.Commands.LongDwellMeasurement(_daily.Channel);
             });
         }
 
         private bool OnCanHalt()
         {
-            return _state == StateLDS.StateLDSreHalted;
+            return _state == StateLDS.Halt;
         }
         private void OnHalt()
         {
             RunOperation(() =>
             {
-                Commands.LongDwellHalt(_daily.Channel);
+                PM5000ET.Core.Commands.LongDwellHalt(_daily.Channel);
             });
         }
 
