@@ -36,6 +36,16 @@ namespace PM5000RC.Tests
         }
 
         [Fact]
+        public void ReadingOrWritingWithoutALinkOrChangesIsRefused()
+        {
+            var cmd = new Commands("Data/Controller.xml", 0, "Controller", null);
+            Assert.Throws<System.Data.DataException>(() => cmd.ReadAll());
+            Assert.Throws<System.Data.DataException>(() => cmd.WriteAll());
+            cmd.Channel = new PM5000ET.Core.Chanels.TCPChanel();
+            Assert.Equal("No changes detected.", Assert.Throws<System.Data.DataException>(() => cmd.WriteAll()).Message);
+        }
+
+        [Fact]
         public void EveryShippedParameterFileLoadsWithTypedValues()
         {
             foreach (var file in Directory.GetFiles("Data", "*.xml"))

@@ -82,6 +82,18 @@ namespace PM5000RC.Tests
         }
 
         [Fact]
+        public void TablesOfSeveralUnitsOnOneLinkTakeOnlyTheirOwnUnitsReplies()
+        {
+            var first = new Commands("Data/Detector.xml", 0, "Detector 0", _channel);
+            var second = new Commands("Data/Detector.xml", 1, "Detector 1", _channel);
+            _monitor.Answer("P43,S,1,1200");
+            first.ReadAll();
+            second.ReadAll();
+            Assert.Equal(900, ((ICustomType)first.ListCommands.FindByNum("P43").Value).Value);
+            Assert.Equal(1200, ((ICustomType)second.ListCommands.FindByNum("P43").Value).Value);
+        }
+
+        [Fact]
         public void AStaticCommandTheMonitorRefusesThrowsToItsCaller()
         {
             Commands.StartDetectorsTest(_channel);
@@ -101,8 +113,12 @@ namespace PM5000RC.Tests
             daily.Period = 300;
             daily.OnGetData += (s, e) => { lock (events) events.Add(e); };
             daily.StartRefreshing();
-            for (int i = 0; i < 100 && !events.ToArray().OfType<MDataEvent>().Any(); i++)
+            for (int i = 0; i < 100; i++)
+            {
+                lock (events)
+                    if (events.OfType<MDataEvent>().Any()) break;
                 Thread.Sleep(100);
+            }
             daily.StopRefreshing();
             daily.Dispose();
             lock (events)

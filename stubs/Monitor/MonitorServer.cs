@@ -210,11 +210,11 @@ namespace MonitorStandIn
                     if ((_status & LongDwellBit) == 0) return "Er";
                     _ldProcess = num == "P401" ? 1 : 2;
                     _ldPercent = 0;
-                    _ldState = 0;
+                    _ldState = 4;
                     return "Ok";
                 case "P415":
                     _ldProcess = 0;
-                    _ldState = 4;
+                    _ldState = 1;
                     return "Ok";
                 case "P300":
                     _firmware.Clear();
@@ -318,7 +318,9 @@ namespace MonitorStandIn
         }
 
         /// <summary>
-        /// Background (calibration) or measurement runs in four steps, then reports its values.
+        /// Background (calibration) or measurement runs in four steps, then reports its values;
+        /// while one runs the state is Halt (4), the one in which LongDwelViewModel offers Halt,
+        /// and Ready (1) otherwise.
         /// </summary>
         private void LongDwell(double[] gamma, double[] neutron)
         {

@@ -70,8 +70,8 @@ namespace PM5000ET.Core.Daily
             var lst = dataPack.Reply as List<string>;
             if(lst == null) return;
 
-            // Only the first reply after StartRefreshing is queued for event parsing; later
-            // replies are just logged.
+            // The first reply after StartRefreshing (the day's backlog) is only logged; later
+            // replies are also queued for event parsing.
             if(!_firstGet)
                 lst.ForEach(x =>
                     {
