@@ -49,7 +49,7 @@ namespace PM5000RC.ViewModels
             SelectedItem = this;
 
             CurrentOperation = Resources.HostFormViewModel__channel_OnOpen_Initialising_components___;
-            // Finds the detectors over the channel and fills PM5000ET.Core.Commands._detectors, which the
+            // Finds the detectors over the channel and fills Commands._detectors, which the
             // detector entries, firmware and detector tests below read.
             PM5000ET.Core.Commands.FindDetectors(daily.Channel);
 
