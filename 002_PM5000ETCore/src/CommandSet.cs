@@ -120,11 +120,6 @@ namespace PM5000ET.Core
                 get { return Rows.Count; }
             }
 
-            public ListCommandsRow this[int index]
-            {
-                get { return (ListCommandsRow)Rows[index]; }
-            }
-
             public ListCommandsRow NewListCommandsRow()
             {
                 return (ListCommandsRow)NewRow();

@@ -76,14 +76,6 @@ namespace MonitorStandIn
             get { return ((IPEndPoint)_listener.LocalEndpoint).Port; }
         }
 
-        /// <summary>
-        /// The detectors present, by address (0-3 gamma, 4-7 neutron).
-        /// </summary>
-        public ICollection<byte> Detectors
-        {
-            get { return _detectors; }
-        }
-
         public uint Status
         {
             get { lock (_sync) return _status; }

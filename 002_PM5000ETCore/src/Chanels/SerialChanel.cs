@@ -33,10 +33,5 @@ namespace PM5000ET.Core.Chanels
                 _port.Close();
             _port = null;
         }
-
-        public override string ToString()
-        {
-            return Address;
-        }
     }
 }

@@ -36,10 +36,5 @@ namespace PM5000ET.Core.Chanels
                 _client.Close();
             _client = null;
         }
-
-        public override string ToString()
-        {
-            return string.Format("{0}:{1}", Address, Port);
-        }
     }
 }

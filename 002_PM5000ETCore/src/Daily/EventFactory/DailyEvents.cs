@@ -139,11 +139,6 @@ namespace PM5000ET.Core.Daily.EventFactory
     {
         public byte Address { get; set; }
         public DETStatus Status { get; set; }
-
-        public override string ToString()
-        {
-            return string.Format("{0}: {1}", Address, Status);
-        }
     }
 
     /// <summary>
