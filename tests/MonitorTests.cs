@@ -172,9 +172,11 @@ namespace PM5000RC.Tests
             Assert.True((DateTime.Now - on.TimeLabel).Duration() < TimeSpan.FromMinutes(1));
             Assert.Equal(4, on.Values.Length);
 
+            var read = history.Buffer;
             history.DeleteHistory();
             history.GetHistory();
             Assert.Empty(history.Buffer);
+            Assert.NotEmpty(read);
         }
 
         [Fact]

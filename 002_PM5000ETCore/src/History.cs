@@ -32,7 +32,7 @@ namespace PM5000ET.Core
     {
         #region Fields
         private readonly IChanel _channel;
-        private readonly List<HistoryItem> _buffer = new List<HistoryItem>();
+        private List<HistoryItem> _buffer = new List<HistoryItem>();
         private volatile bool _abort;
         #endregion
 
@@ -42,7 +42,7 @@ namespace PM5000ET.Core
         }
 
         /// <summary>
-        /// The records read so far; kept as the same list, which callers may lock on.
+        /// The records read so far; each read fills a new list.
         /// </summary>
         public List<HistoryItem> Buffer
         {
@@ -55,19 +55,18 @@ namespace PM5000ET.Core
         public void GetHistory()
         {
             _abort = false;
-            lock (_buffer)
-                _buffer.Clear();
+            var buffer = _buffer = new List<HistoryItem>();
             while (!_abort)
             {
-                var pack = new DataPack(string.Format("P500,G,0,{0}", _buffer.Count), ReplyType.History, CommandMode.Read);
+                var pack = new DataPack(string.Format("P500,G,0,{0}", buffer.Count), ReplyType.History, CommandMode.Read);
                 _channel.SendCommand(pack);
                 var lines = pack.Reply as List<string>;
                 if (lines == null)
                     throw new InvalidOperationException("The monitor did not reply.");
                 if (lines.Count == 0 || lines[0] == "Er")
                     return;
-                lock (_buffer)
-                    _buffer.AddRange(lines.Select(Parse));
+                lock (buffer)
+                    buffer.AddRange(lines.Select(Parse));
             }
         }
 

@@ -20,6 +20,9 @@ namespace MonitorStandIn
         #region Status word bits, as StatusViewModel decodes them
         public const uint LongDwellBit = 1u << 26, DetectorTestBit = 1u << 28, FalseTestBit = 1u << 29,
             DetInMovBit = 1u << 30, RewriteBit = 1u << 31, OccupancyBit = 1u << 25, TrafficLightBit = 1u << 27;
+        /// <summary>
+        /// The working mode's bits; a test or rewrite clears them, as the monitor is in one mode at a time.
+        /// </summary>
         private const uint ModeBits = LongDwellBit | DetInMovBit;
         #endregion
 
@@ -177,13 +180,13 @@ namespace MonitorStandIn
                     return "Ok";
                 case "P13":
                     if ((_status & (DetectorTestBit | FalseTestBit | RewriteBit)) != 0) return "Er";
-                    _status |= DetectorTestBit;
+                    _status = _status & ~ModeBits | DetectorTestBit;
                     _testPercent = 0;
                     return "Ok";
                 case "P14":
                     if (arg == "1")
                     {
-                        _status |= FalseTestBit;
+                        _status = _status & ~ModeBits | FalseTestBit;
                         _fatOcc = _fatG = _fatN = 0;
                     }
                     else
@@ -213,7 +216,7 @@ namespace MonitorStandIn
                     return "Ok";
                 case "P301":
                     _firmware.Add(arg);
-                    _status |= RewriteBit;
+                    _status = _status & ~ModeBits | RewriteBit;
                     return "Ok";
                 case "P302":
                     if (!_firmware.Any() || !_detectors.Contains(address) || _writePercent >= 0) return "Er";

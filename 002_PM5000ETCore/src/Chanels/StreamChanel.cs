@@ -141,7 +141,11 @@ namespace PM5000ET.Core.Chanels
                     {
                         if (OnTimeout != null) OnTimeout(this, e);
                     }
-                    catch (ObjectDisposedException e)
+                    catch (TimeoutException e)
+                    {
+                        if (OnTimeout != null) OnTimeout(this, e);
+                    }
+                    catch (InvalidOperationException e)
                     {
                         if (OnTimeout != null) OnTimeout(this, e);
                     }
