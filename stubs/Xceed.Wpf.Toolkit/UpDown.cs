@@ -23,7 +23,7 @@ namespace Xceed.Wpf.Toolkit
         public static readonly DependencyProperty FormatStringProperty = DependencyProperty.Register("FormatString", typeof(string), typeof(UpDownBase<T>),
             new PropertyMetadata(null, (d, e) => ((UpDownBase<T>)d).ShowValue()));
 
-        private bool _typing;
+        private bool _typing, _showing;
 
         public T? Value { get { return (T?)GetValue(ValueProperty); } set { SetValue(ValueProperty, value); } }
         public T Minimum { get { return (T)GetValue(MinimumProperty); } set { SetValue(MinimumProperty, value); } }
@@ -44,14 +44,16 @@ namespace Xceed.Wpf.Toolkit
         private void ShowValue()
         {
             if (_typing) return;
+            _showing = true;
             Text = Value.HasValue ? Value.Value.ToString(FormatString, CultureInfo.CurrentCulture) : "";
+            _showing = false;
         }
 
         protected override void OnTextChanged(TextChangedEventArgs e)
         {
             base.OnTextChanged(e);
             T value;
-            if (!TryParse(Text, out value)) return;
+            if (_showing || !TryParse(Text, out value)) return;
             _typing = true;
             Value = Clamp(value);
             _typing = false;

@@ -109,6 +109,9 @@ namespace PM5000RC.ViewModels
         {
             if (_mode == mode) return;
             _mode = mode;
+            RaisePropertyChanged(() => NormalMode);
+            RaisePropertyChanged(() => LongDwellMode);
+            RaisePropertyChanged(() => DetectionInMovingMode);
             switch (mode)
             {
                 case BMode.Normal:
