@@ -324,11 +324,9 @@ namespace MonitorStandIn
             var left = _ldProcess == 0 ? 0 : (100 - _ldPercent) / 25;
             if (_ldPercent == 100 && _ldProcess != 0)
             {
-                var g = new[] { gamma[0], gamma[1], gamma[2], gamma[3] };
-                var n = new[] { neutron[0], neutron[1], neutron[2], neutron[3] };
                 var code = _ldProcess == 1 ? "C" : "M";
-                Line("WG" + code, g.Select(Text).ToArray());
-                Line("WN" + code, n.Select(Text).ToArray());
+                Line("WG" + code, gamma.Select(Text).ToArray());
+                Line("WN" + code, neutron.Select(Text).ToArray());
                 _ldState = 1;
                 _ldProcess = 0;
             }

@@ -137,15 +137,9 @@ namespace PM5000ET.Core.Chanels
                         if (OnSended != null) OnSended(this, pack);
                         reply = ReadBlock();
                     }
-                    catch (IOException e)
-                    {
-                        if (OnTimeout != null) OnTimeout(this, e);
-                    }
-                    catch (TimeoutException e)
-                    {
-                        if (OnTimeout != null) OnTimeout(this, e);
-                    }
-                    catch (InvalidOperationException e)
+                    // A read that timed out, a lost or closed link (InvalidOperationException
+                    // covers ObjectDisposedException): the attempt failed.
+                    catch (Exception e) when (e is IOException || e is TimeoutException || e is InvalidOperationException)
                     {
                         if (OnTimeout != null) OnTimeout(this, e);
                     }
