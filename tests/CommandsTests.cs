@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
+using System.Threading;
+using System.Xml.Serialization;
 using PM5000ET.Core;
 using PM5000ET.Core.Types;
 using Xunit;
@@ -93,6 +97,55 @@ namespace PM5000RC.Tests
             {
                 File.Delete(file);
             }
+        }
+
+        [Fact]
+        public void ValuesReadFromTheMonitorAndWrittenToXmlUnderACommaLocaleReadBackAsTheyWere()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(new[] { "274", "300" }, RoundTrip(() => new VersionValue(), "274", "300"));
+                Assert.Equal(new[] { "5", "7" }, RoundTrip(() => new IntValue(), "5", "7"));
+                Assert.Equal(new[] { "Lane", "Gate" }, RoundTrip(() => new StringValue(), "Lane", "Gate"));
+                Assert.Equal(new[] { "192.168.1.100", "192.168.1.101" }, RoundTrip(() => new IPAddressValue(), "192.168.1.100", "192.168.1.101"));
+                Assert.Equal(new[] { "0.5", "1.25" }, RoundTrip(() => new FixedPointValue { Accuracy = 2 }, "50", "125"));
+                Assert.Equal(new[] { "12/14/2026 15:30:45" }, RoundTrip(() => new DateTimeValue(), "14.12.2026.15.30.45"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void ArgumentsForTheMonitorFollowTheTypesRules()
+        {
+            var gain = new FixedPointValue { Accuracy = 2, MaxValue = 2 };
+            gain.SetValue("29");
+            Assert.Equal("29", gain.GetArgument());
+
+            ICustomType mask = new IPMaskValue();
+            mask.SetValue("255.0.255.0");
+            Assert.False(mask.Verify());
+            mask.SetValue("255.255.0.0");
+            Assert.True(mask.Verify());
+
+            Assert.Equal("", new IPAddressValue().ToString());
+        }
+
+        /// <summary>
+        /// Sets each value from the monitor's text, writes the list with XmlSerializer and reads it
+        /// back.
+        /// </summary>
+        private static string[] RoundTrip<T>(Func<T> make, params string[] texts) where T : ICustomType
+        {
+            var serializer = new XmlSerializer(typeof(List<T>));
+            var xml = new StringWriter();
+            serializer.Serialize(xml, texts.Select(text => { var value = make(); value.SetValue(text); return value; }).ToList());
+            var read = (List<T>)serializer.Deserialize(new StringReader(xml.ToString()));
+            return read.Select(x => Convert.ToString(x.Value, CultureInfo.InvariantCulture)).ToArray();
         }
 
         /// <summary>

@@ -87,7 +87,7 @@ namespace PM5000RC.Tests
         [Fact]
         public void ALineTimeIsTakenOnTheNearestDay()
         {
-            foreach (var label in new[] { DateTime.Now.AddHours(-5), DateTime.Now.AddHours(5) })
+            foreach (var label in new[] { DateTime.Now.AddHours(-5), DateTime.Now.AddHours(5), DateTime.Now.AddHours(-7), DateTime.Now.AddHours(7) })
             {
                 var ev = Event<GXDailyEvent>("1,GX,1," + label.ToString("HH-mm-ss.fff") + ",0,0");
                 Assert.True(Math.Abs((ev.TimeLabel - label).TotalSeconds) < 1);

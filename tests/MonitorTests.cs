@@ -109,20 +109,24 @@ namespace PM5000RC.Tests
             // does not wait for it to end.
             SynchronizationContext.SetSynchronizationContext(null);
             var events = new List<AbstractDailyEvent>();
+            // The monitor has made its first lines by the first poll.
+            Thread.Sleep(1100);
             var daily = Commands.GetDailyFile(_channel);
+            Assert.Equal(3135, daily.GAlgoritm);
             daily.Period = 300;
             daily.OnGetData += (s, e) => { lock (events) events.Add(e); };
             daily.StartRefreshing();
             for (int i = 0; i < 100; i++)
             {
                 lock (events)
-                    if (events.OfType<MDataEvent>().Any()) break;
+                    if (events.OfType<MDataEvent>().Any() && events.Any(e => e.DailyString.StartsWith("1,"))) break;
                 Thread.Sleep(100);
             }
             daily.StopRefreshing();
             daily.Dispose();
             lock (events)
             {
+                Assert.Contains(events, e => e.DailyString.StartsWith("1,"));
                 var data = events.OfType<MDataEvent>().First();
                 Assert.Equal(7, data.Values.Length);
                 Assert.True(data.Values[0] > 0);

@@ -21,7 +21,7 @@ namespace PM5000ET.Core
     ///   &lt;/ListCommands&gt;
     /// &lt;/CommandSet&gt;
     /// </code>
-    /// The Type attribute names a class of PM5000ET.Core.Types whose ReadXml reads the content.
+    /// The Type attribute names a class of PM5000ET.Core.Types whose ReadXml reads the element.
     /// </summary>
     public class CommandSet : DataSet
     {
@@ -94,9 +94,7 @@ namespace PM5000ET.Core
                 reader.Read();
                 return value;
             }
-            reader.ReadStartElement();
             value.ReadXml(reader);
-            reader.ReadEndElement();
             return value;
         }
 

@@ -90,6 +90,7 @@ namespace PM5000ET.Core
                 }
                 catch
                 {
+                    _readError = true;
                 }
             }
         }
@@ -156,11 +157,11 @@ namespace PM5000ET.Core
             if (pack.Mode != CommandMode.Read) return;
             var args = pack.Query.Split(',');
             var address = byte.Parse(args[2]);
-            // The handler detaches on the reply for address 7, so a lost reply for 7 leaves it
-            // attached.
+            if (args[0] != "P41") return;
+            // The handler detaches on the probe reply for address 7, so a lost reply for 7 leaves
+            // it attached.
             if (address == 7)
                 ((IChanel)sender).OnReceived -= ChOnOnReceived;
-            if (args[0] != "P41") return;
             if (pack.Reply.Equals("Er")) return;
             _detectors.Add(byte.Parse(args[2]));
         }
@@ -289,9 +290,18 @@ namespace PM5000ET.Core
                 return row;
             }
             // A value reply has the form "text#value"; only the part after the first '#' is used.
+            // A reply with no value, or one the type cannot read, flags the row as refused.
             var param = reply.Split(new char[] {'#'});
-            ((ICustomType) row.Value).SetValue(param[1]);
-            row.Error = false;
+            try
+            {
+                ((ICustomType) row.Value).SetValue(param[1]);
+                row.Error = false;
+            }
+            catch (Exception)
+            {
+                _readError = true;
+                row.Error = true;
+            }
             ((ICustomType) row.Value).IsModified = false;
             row.AcceptChanges();
             return row;
@@ -462,8 +472,8 @@ namespace PM5000ET.Core
         {
             foreach (var s in buffer)
             {
-                // Each chunk is a separate P301 command; they are sent without waiting for
-                // replies.
+                // Each chunk is a separate P301 command that waits for its reply; a refused chunk
+                // throws and stops the write.
                 ExecuteCommand(channel, String.Format("P301,S,0,{0}", s));
             }
         }
@@ -493,8 +503,8 @@ namespace PM5000ET.Core
         }
         public static void RefreshDailyEnvironment(IChanel ch)
         {
-            // The three reads share the _cmd slot, so only the reply to the last one (P33) matches
-            // and is applied.
+            // The three reads share the _cmd slot; each reply arrives before the next read is sent,
+            // so each is matched and applied.
             ExecuteCommand(ch,"P68,G,0");
                 ExecuteCommand(ch, "P32,G,0");
                 ExecuteCommand(ch, "P33,G,0");

@@ -24,7 +24,8 @@ namespace PM5000ET.Core.Daily
         private BackgroundWorker _parseEventWorker;
         public event Action<object, AbstractDailyEvent> OnGetData;
         private MDataEventSettings _dsett;
-        private AutoResetEvent _are;
+        private readonly AutoResetEvent _are = new AutoResetEvent(false);
+        private volatile bool _disposed;
         #region Ctor's
         public DailyFile(IChanel channel)
         {
@@ -46,13 +47,10 @@ namespace PM5000ET.Core.Daily
             _queue = new Queue<string>();
             _parseEventWorker = new BackgroundWorker();
             _parseEventWorker.DoWork+=ProcessDailyParse;
-            // The worker creates _are itself, so data arriving before it starts can hit a null
-            // _are.
             _parseEventWorker.RunWorkerAsync();
         }
 
 
-        private bool _firstGet;
         private void Refresh(object sender, System.Timers.ElapsedEventArgs e)
         {
             Channel.SendCommand(new DataPack("m",ReplyType.File, CommandMode.Read));
@@ -60,7 +58,7 @@ namespace PM5000ET.Core.Daily
             try
             {
                 // The timer is one-shot and restarted after each request; Start throws once
-                // StopRefreshing has disposed it.
+                // StopRefreshing has disposed and dropped it.
                 _refreshTimer.Start();
             }catch{}
         }
@@ -70,9 +68,9 @@ namespace PM5000ET.Core.Daily
             var lst = dataPack.Reply as List<string>;
             if(lst == null) return;
 
-            // The first reply after StartRefreshing (the day's backlog) is only logged; later
-            // replies are also queued for event parsing.
-            if(!_firstGet)
+            // Every reply is queued for event parsing, the first after StartRefreshing (the day's
+            // backlog) included.
+            lock (_queue)
                 lst.ForEach(x =>
                     {
                             _queue.Enqueue(x);
@@ -82,7 +80,6 @@ namespace PM5000ET.Core.Daily
                 Directory.CreateDirectory(dir);
             // The file name uses today's date, so writing rolls over to a new file at midnight.
             File.AppendAllLines(dir + "//" + LogFileName, lst);
-            _firstGet = false;
             _are.Set();
         }
         #endregion
@@ -142,14 +139,14 @@ namespace PM5000ET.Core.Daily
             if (_refreshTimer != null && _refreshTimer.Enabled) return;
             _refreshTimer = new Timer { AutoReset = false };
             _refreshTimer.Elapsed+=Refresh;
-            _firstGet = true;
             _refreshTimer.Interval = Period;
             _refreshTimer.Start();
         }
 
         public void StopRefreshing()
         {
-            if(_refreshTimer != null && _refreshTimer.Enabled)
+            // Enabled is false while Refresh runs, so only the timer's presence is checked.
+            if(_refreshTimer != null)
             {
                 _refreshTimer.Stop();
                 _refreshTimer.Dispose();
@@ -159,17 +156,18 @@ namespace PM5000ET.Core.Daily
 
         private void ProcessDailyParse(object sender, DoWorkEventArgs doWorkEventArgs)
         {
-            _are = new AutoResetEvent(false);
-            while (true)
+            while (!_disposed)
             {
                 // Waits up to 5 seconds for a new batch; the timeout bounds the wait if a signal
                 // is missed.
-                if (!_queue.Any())
+                string str;
+                lock (_queue)
+                    str = _queue.Any() ? _queue.Dequeue() : null;
+                if (str == null)
                 {
                     _are.WaitOne(5000);
                     continue;
                 }
-                var str = _queue.Dequeue();
                 try
                 {
                     var dEvent = AbstractDailyEvent.NewInstance(str, _dsett);
@@ -182,6 +180,8 @@ namespace PM5000ET.Core.Daily
 
         public void Dispose()
         {
+            _disposed = true;
+            _are.Set();
             if(_parseEventWorker != null)
                 _parseEventWorker.Dispose();
             if(_refreshTimer != null)

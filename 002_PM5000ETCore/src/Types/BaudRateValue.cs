@@ -40,8 +40,10 @@ namespace PM5000ET.Core.Types
 
         public void ReadXml(System.Xml.XmlReader reader)
         {
+            reader.ReadStartElement();
             // Enum.Parse accepts a member name or a numeric string and throws on an unknown name.
             Value = Enum.Parse(typeof (BaudRates), reader.ReadElementString());
+            reader.ReadEndElement();
         }
 
         public void WriteXml(System.Xml.XmlWriter writer)

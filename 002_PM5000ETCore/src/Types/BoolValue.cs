@@ -39,8 +39,10 @@ namespace PM5000ET.Core.Types
 
         public void ReadXml(System.Xml.XmlReader reader)
         {
+            reader.ReadStartElement();
             // bool.Parse ignores case and surrounding spaces but throws on "1" or "0".
             Value = bool.Parse(reader.ReadElementString());
+            reader.ReadEndElement();
         }
 
         public void WriteXml(System.Xml.XmlWriter writer)

@@ -12,7 +12,7 @@ namespace PM5000ET.Core.Types
     /// </summary>
     public class DateTimeValue : ICustomType, IXmlSerializable, INotifyPropertyChanged
     {
-        public const string BDateFormat = "dd.mm.yyyy.hh.MM.ss";
+        public const string BDateFormat = "dd.MM.yyyy.HH.mm.ss";
         private DateTime _value;
         private bool _isModified;
         public object Value
@@ -41,14 +41,16 @@ namespace PM5000ET.Core.Types
 
         public void ReadXml(System.Xml.XmlReader reader)
         {
+            reader.ReadStartElement();
             // ParseExact throws FormatException unless the text matches BDateFormat exactly. The
             // invariant culture keeps parsing independent of the machine's locale.
             Value = DateTime.ParseExact(reader.ReadElementString(), BDateFormat, CultureInfo.InvariantCulture);
+            reader.ReadEndElement();
         }
 
         public void WriteXml(System.Xml.XmlWriter writer)
         {
-            writer.WriteElementString("Value", _value.ToString(BDateFormat));
+            writer.WriteElementString("Value", _value.ToString(BDateFormat, CultureInfo.InvariantCulture));
         }
 
         public bool Verify()

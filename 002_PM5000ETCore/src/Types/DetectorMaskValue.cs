@@ -67,7 +67,9 @@ namespace PM5000ET.Core.Types
 
         public void ReadXml(System.Xml.XmlReader reader)
         {
+            reader.ReadStartElement();
             Value = ushort.Parse(reader.ReadElementString());
+            reader.ReadEndElement();
         }
 
         public void WriteXml(System.Xml.XmlWriter writer)

@@ -173,6 +173,7 @@ namespace PM5000ET.Core.Types
 
         public void ReadXml(System.Xml.XmlReader reader)
         {
+            reader.ReadStartElement();
             // Accuracy must be read first because it creates _format, which the parses after it
             // use. Elements are read in the order WriteXml writes them.
             Accuracy = ushort.Parse(reader.ReadElementString());
@@ -181,6 +182,7 @@ namespace PM5000ET.Core.Types
             Step = double.Parse(reader.ReadElementString(), _format);
             Value = double.Parse(reader.ReadElementString(), _format);
             Unit = reader.ReadElementString();
+            reader.ReadEndElement();
         }
 
         public void WriteXml(System.Xml.XmlWriter writer)

@@ -101,6 +101,7 @@ namespace PM5000ET.Core.Types
 
         public void ReadXml(System.Xml.XmlReader reader)
         {
+            reader.ReadStartElement();
             // Accuracy comes first because it builds _format for the parses after it. The element
             // order must match WriteXml.
             Accuracy = ushort.Parse(reader.ReadElementString());
@@ -113,15 +114,16 @@ namespace PM5000ET.Core.Types
             // once the value is in place.
             OnPropertyChanged("MaxValue");
             OnPropertyChanged("MinValue");
+            reader.ReadEndElement();
         }
 
         public void WriteXml(System.Xml.XmlWriter writer)
         {
             writer.WriteElementString("Accuracy", Accuracy.ToString());
-            writer.WriteElementString("MinValue", MinValue.ToString());
-            writer.WriteElementString("MaxValue", MaxValue.ToString());
-            writer.WriteElementString("Step", Step.ToString());
-            writer.WriteElementString("Value", Value.ToString());
+            writer.WriteElementString("MinValue", MinValue.ToString(_format));
+            writer.WriteElementString("MaxValue", MaxValue.ToString(_format));
+            writer.WriteElementString("Step", Step.ToString(_format));
+            writer.WriteElementString("Value", _value.ToString(_format));
             writer.WriteElementString("Unit", Unit);
         }
 
@@ -139,10 +141,10 @@ namespace PM5000ET.Core.Types
             {
                 throw new ArgumentException("Parameter is not valid.");
             }
-            // Multiplies by 100 and truncates toward zero, so 12.345 becomes "1234" and -1.239
-            // becomes "-123". Verify runs first, so an out-of-range value throws ArgumentException
-            // instead.
-            return ((int)(_value * 100.0)).ToString();
+            // Multiplies by 100 and rounds to the nearest whole number, so 0.29 becomes "29" and
+            // -1.239 becomes "-124". Verify runs first, so an out-of-range value throws
+            // ArgumentException instead.
+            return ((int)Math.Round(_value * 100.0)).ToString();
         }
 
         public void SetValue(string str)

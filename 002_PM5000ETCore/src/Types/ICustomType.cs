@@ -5,7 +5,8 @@ namespace PM5000ET.Core.Types
 {
     /// <summary>
     /// Text enters through SetValue and leaves through GetArgument; Verify reports whether the held
-    /// value is acceptable.
+    /// value is acceptable. As XmlSerializer does, ReadXml is handed the reader on the wrapper
+    /// element and reads it whole, while WriteXml writes only the content.
     /// </summary>
     public interface ICustomType : IXmlSerializable , INotifyPropertyChanged
     {

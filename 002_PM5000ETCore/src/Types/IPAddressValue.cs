@@ -23,7 +23,7 @@ namespace PM5000ET.Core.Types
             get { return _value; }
             set
             {
-                if (_value == value) return;
+                if (Equals(_value, value)) return;
                 // Throws InvalidCastException for anything that is neither null nor an IPAddress.
                 _value = (IPAddress)value;
                 var row = RowTag as DataRow;
@@ -43,8 +43,10 @@ namespace PM5000ET.Core.Types
 
         public void ReadXml(XmlReader reader)
         {
+            reader.ReadStartElement();
             // Throws FormatException if the element text is not a valid address.
             Value = IPAddress.Parse(reader.ReadElementString());
+            reader.ReadEndElement();
         }
 
         public void WriteXml(XmlWriter writer)
@@ -53,7 +55,7 @@ namespace PM5000ET.Core.Types
             writer.WriteElementString("Value", Value.ToString());
         }
         
-        public bool Verify()
+        public virtual bool Verify()
         {
             return Value != null;
         }
@@ -75,7 +77,7 @@ namespace PM5000ET.Core.Types
 
         public override string ToString()
         {
-            return Value.ToString();
+            return Convert.ToString(Value);
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

@@ -43,10 +43,10 @@ namespace PM5000ET.Core.Types
         };
 
         /// <summary>
-        /// Hides rather than overrides the base Verify, so a call through ICustomType or an
-        /// IPAddressValue reference still only checks for null.
+        /// Overrides the base Verify, so a call through ICustomType or an IPAddressValue reference
+        /// also checks the mask.
         /// </summary>
-        public new bool Verify()
+        public override bool Verify()
         {
 
             // Equals compares address values, so the zero-padded text in the table does not

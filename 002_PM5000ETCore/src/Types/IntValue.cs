@@ -87,6 +87,7 @@ namespace PM5000ET.Core.Types
 
         public void ReadXml(System.Xml.XmlReader reader)
         {
+            reader.ReadStartElement();
             // TryParse ignores case and throws nothing. An unknown name sets the field to the
             // enum's zero value, and the element is still consumed.
             Enum.TryParse<Paritet>(reader.ReadElementString(),true, out _paritet);
@@ -98,6 +99,7 @@ namespace PM5000ET.Core.Types
             // value is in place.
             OnPropertyChanged("MaxValue");
             OnPropertyChanged("MinValue");
+            reader.ReadEndElement();
         }
 
         public void WriteXml(System.Xml.XmlWriter writer)

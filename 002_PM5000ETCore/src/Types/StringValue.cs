@@ -33,7 +33,9 @@ namespace PM5000ET.Core.Types
 
         public void ReadXml(XmlReader reader)
         {
+            reader.ReadStartElement();
             Value = reader.ReadElementString();
+            reader.ReadEndElement();
         }
 
         public void WriteXml(XmlWriter writer)

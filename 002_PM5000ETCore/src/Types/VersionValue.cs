@@ -31,7 +31,9 @@ namespace PM5000ET.Core.Types
 
         public void ReadXml(XmlReader reader)
         {
+            reader.ReadStartElement();
             Value = ushort.Parse(reader.ReadElementString());
+            reader.ReadEndElement();
         }
 
         public void WriteXml(XmlWriter writer)

@@ -48,11 +48,11 @@ namespace PM5000ET.Core.Daily.EventFactory
             // The line has only a time of day, so it is given today's date.
             var dt = DateTime.ParseExact(_splittedDaily[_splittedDaily.Length - 3], "HH-mm-ss.fff",null);
             var diff = DateTime.Now - dt;
-            // Moves the time to the nearest day: e.g. 23:50 read at 00:10 is 18 hours ahead of now
+            // Moves the time to the nearest day: e.g. 23:50 read at 00:10 is 23h40m ahead of now
             // and becomes yesterday's.
-            if(diff > TimeSpan.FromHours(6))
+            if(diff > TimeSpan.FromHours(12))
                 dt += TimeSpan.FromDays(1);
-            else if(diff < TimeSpan.FromHours(-6))
+            else if(diff < TimeSpan.FromHours(-12))
                 dt -= TimeSpan.FromDays(1);
             _timeLabel = dt;
         }
