@@ -41,11 +41,10 @@ namespace MetroLibraryControls
 
 
         /// <summary>
-        /// Registered under the name "ImageNoAlarm", not "ImageNoStatus"; XAML and bindings must
-        /// use the registered name.
+        /// The image shown while Alarm is false.
         /// </summary>
         public static readonly DependencyProperty ImageNoStatusProperty =
-            DependencyProperty.Register("ImageNoAlarm", typeof (ImageSource), typeof (AlarmImage),
+            DependencyProperty.Register("ImageNoStatus", typeof (ImageSource), typeof (AlarmImage),
                                         new PropertyMetadata(new BitmapImage(), ImageDChanged));
 
 
@@ -71,11 +70,10 @@ namespace MetroLibraryControls
         }
 
         /// <summary>
-        /// Registered under the name "ImageYesAlarm"; the callback sets the image shown while Alarm
-        /// is true.
+        /// The callback sets the image shown while Alarm is true.
         /// </summary>
         public static readonly DependencyProperty ImageYesStatusProperty =
-            DependencyProperty.Register("ImageYesAlarm", typeof (ImageSource), typeof (AlarmImage),
+            DependencyProperty.Register("ImageYesStatus", typeof (ImageSource), typeof (AlarmImage),
                                         new PropertyMetadata(new BitmapImage(), ImageAChanged));
 
         private static void ImageAChanged(DependencyObject depObj, DependencyPropertyChangedEventArgs args)

@@ -40,8 +40,8 @@ namespace MetroLibraryControls
         }
 
         /// <summary>
-        /// This default collection is one shared instance for every editor until
-        /// PropertyChangedCallback replaces it on the first Mask change.
+        /// This default collection is one shared instance; each editor sets its own in the
+        /// constructor.
         /// </summary>
         public static readonly DependencyProperty BoolMaskProperty =
             DependencyProperty.Register("BoolMask", typeof (ObservableCollection<bool>), typeof (DetectorsMaskEditor),
@@ -84,6 +84,7 @@ namespace MetroLibraryControls
 
         public DetectorsMaskEditor()
         {
+            BoolMask = new ObservableCollection<bool>(new bool[16]);
             InitializeComponent();
         }
 

@@ -63,6 +63,8 @@ namespace MetroLibraryControls
 
         public EnabledMaskEditor()
         {
+            // Each editor gets its own collection; the registered default is shared by all.
+            BoolMask = new ObservableCollection<bool>(new bool[8]);
             InitializeComponent();
         }
 
