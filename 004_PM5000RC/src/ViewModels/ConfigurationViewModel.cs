@@ -281,17 +281,17 @@ namespace PM5000RC.ViewModels
         }
 
         /// <summary>
-        /// Runs the same steps as UnLockModeVoid but does not raise IsAdmin.
+        /// Marks pages 1 to 5 inactive again, the reverse of UnLockModeVoid; IsAdmin is not raised.
         /// </summary>
         public void LockModeVoid()
         {
             try
             {
-                Children[1].Active = true;
-                Children[2].Active = true;
-                Children[3].Active = true;
-                Children[4].Active = true;
-                Children[5].Active = true;
+                Children[1].Active = false;
+                Children[2].Active = false;
+                Children[3].Active = false;
+                Children[4].Active = false;
+                Children[5].Active = false;
             }
             catch (Exception)
             {

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -44,7 +45,9 @@ namespace PM5000RC.ViewModels
 
         private bool _isWriting;
 
-        private AutoResetEvent _are;
+        private readonly AutoResetEvent _are = new AutoResetEvent(false);
+
+        private DateTime _lastReport;
 
         #endregion
 
@@ -87,6 +90,7 @@ namespace PM5000RC.ViewModels
 
             if (wd == null) return;
 
+            _lastReport = DateTime.Now;
             Percent = wd.Percent;
             Addr = wd.Addr;
             State = wd.State;
@@ -113,15 +117,20 @@ namespace PM5000RC.ViewModels
         {
             RunOperation(()=>
             {
-                // A new event per run; State signals it when a detector reports WriteOk or
+                // The event is reset per run; State signals it when a detector reports WriteOk or
                 // WriteError, letting the loop move to the next detector.
-                _are = new AutoResetEvent(false);
+                _are.Reset();
                 foreach (var fromDet in Detectors.Where(x => x.Value))
                 {
+                    // Each detector starts in process, so its final state is always a change.
+                    State = WDState.Proc;
+                    _lastReport = DateTime.Now;
                     PM5000ET.Core.Commands.StartDetectorRewriting(Daily.Channel, fromDet.Key);
-                    // Blocks with no timeout until the device reports completion; without a final
-                    // state for a detector the loop never resumes.
-                    _are.WaitOne();
+                    // Waits while the detector keeps reporting; one silent for a minute without a
+                    // final state fails the run, which clears the buffer.
+                    while (!_are.WaitOne(TimeSpan.FromMinutes(1)))
+                        if (DateTime.Now - _lastReport > TimeSpan.FromMinutes(1))
+                            throw new TimeoutException(string.Format("Detector {0} stopped reporting its rewriting.", fromDet.Key));
                 }
             }, ()=> RunOperation(OnClearBuffer), ()=> RunOperation(OnClearBuffer));
         }
@@ -224,7 +233,7 @@ namespace PM5000RC.ViewModels
 
                 // Only final states release the waiting rewrite loop; intermediate states keep it
                 // blocked.
-                if ((_state == WDState.Ok || _state == WDState.Er) && _are != null)
+                if (_state == WDState.Ok || _state == WDState.Er)
                     _are.Set();
 
                 RaisePropertyChanged(() => State);
@@ -290,6 +299,7 @@ namespace PM5000RC.ViewModels
             if (Daily != null)
                 Daily.OnGetData -= DailyOnOnGetData;
             Daily = null;
+            _are.Dispose();
             base.Dispose();
         }
     }

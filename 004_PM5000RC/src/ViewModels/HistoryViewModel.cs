@@ -134,21 +134,20 @@ namespace PM5000RC.ViewModels
 
                 try
                 {
-                    StreamWriter fs = new StreamWriter(sf.FileName);
-
-                    fs.WriteLine("{0}; {1}; {2}; {3}; {4}; {5}; {6}", rd["ColumnDate"], rd["ColumnET"], rd["ColumnChannel"], rd["ColumnD1"], rd["ColumnD2"], rd["ColumnD3"], rd["ColumnD4"]);
-                    History.Buffer.ForEach(item =>
+                    using (StreamWriter fs = new StreamWriter(sf.FileName))
                     {
-                        string s = historyStringConverter(item.Event);
-                        if (s != "Unknown")
-                            fs.WriteLine("{0}; {1}; {2}; {3}; {4}; {5}; {6}", item.TimeLabel, s, item.Type, item.Values[0], item.Values[1], item.Values[2], item.Values[3]);
-                    });
-
-                    fs.Close();
+                        fs.WriteLine("{0}; {1}; {2}; {3}; {4}; {5}; {6}", rd["ColumnDate"], rd["ColumnET"], rd["ColumnChannel"], rd["ColumnD1"], rd["ColumnD2"], rd["ColumnD3"], rd["ColumnD4"]);
+                        History.Buffer.ForEach(item =>
+                        {
+                            string s = historyStringConverter(item.Event);
+                            if (s != "Unknown")
+                                fs.WriteLine("{0}; {1}; {2}; {3}; {4}; {5}; {6}", item.TimeLabel, s, item.Type, item.Values[0], item.Values[1], item.Values[2], item.Values[3]);
+                        });
+                    }
                 }
                 catch (Exception e)
                 {
-                    Console.WriteLine("Save Error");
+                    AddToLogFile("ERROR", e.Message);
                 }
             }
         }

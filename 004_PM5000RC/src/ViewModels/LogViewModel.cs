@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Data;
 using System.Windows.Input;
 using LightMVVM.Helpers;
 using LightMVVM.ViewModels;
@@ -31,9 +32,10 @@ namespace PM5000RC.ViewModels
 
         private void OnClear()
         {
-            // The list is emptied in place, and since it is not an observable collection, bound
-            // views receive no change notice.
+            // The list is emptied in place; it is not an observable collection, so its view is
+            // refreshed.
             Log.Clear();
+            CollectionViewSource.GetDefaultView(Log).Refresh();
         }
 
         public override string DisplayName => "Log";

@@ -53,12 +53,12 @@ namespace PM5000RC.ViewModels
                 {
                     if (markedProfiles[0] <= 6)
                     {
-                        var det = GValues.FirstOrDefault(x => x.Index == markedProfiles[0]);
+                        var det = GValues?.FirstOrDefault(x => x.Index == markedProfiles[0]);
                         if (det != null) det.Selected = true;
                     }
                     else
                     {
-                        var det = NValues.FirstOrDefault(x => x.Index == markedProfiles[0] - 7);
+                        var det = NValues?.FirstOrDefault(x => x.Index == markedProfiles[0] - 7);
                         if (det != null) det.Selected = true;
                     }
                     // Entries are removed as they are applied, which leaves the settings' Profiles
@@ -120,6 +120,8 @@ namespace PM5000RC.ViewModels
             switch (mdata.TypeChanel)
             {
                 case TypeChanel.Gamma:
+                    // A channel without detectors has no rows.
+                    if (GValues == null) break;
                     foreach (var detVal in GValues)
                     {
                         // Values is indexed by the row index, so it needs at least 7 entries to
@@ -132,6 +134,7 @@ namespace PM5000RC.ViewModels
                    
                     break;
                 case TypeChanel.Neutrone:
+                    if (NValues == null) break;
                     foreach (var detVal in NValues)
                     {
                         detVal.Value = mdata.Values[detVal.Index];

@@ -417,7 +417,8 @@ namespace PM5000RC.ViewModels
             if (Daily!=null)
                 Daily.OnGetData -= DailyOnOnGetData;
             Daily = null;
-            _buffer = null;
+            lock (this)
+                _buffer = null;
             base.Dispose();
         }
 

@@ -182,24 +182,26 @@ namespace PM5000RC.ViewModels.Configuration
             System.IO.StringWriter textWriter = null;
             System.Text.StringBuilder sb = null;
 
-            // Serialization errors are swallowed; the finally still stores whatever text the
-            // builder holds.
+            // A serialization error is logged and the stored settings are left as they were.
             try
             {
                 sb = new System.Text.StringBuilder();
                 textWriter = new System.IO.StringWriter(sb);
                 var s = new XmlSerializer(GetType());
                 s.Serialize(textWriter, this);
-            }
-            catch { }
-            finally
-            {
-                if (textWriter != null)
-                    textWriter.Close();
 
                 // Stored as one XML string in the user settings, which NewInstance reads back.
                 Properties.Settings.Default.Setting = sb.ToString();
                 Properties.Settings.Default.Save();
+            }
+            catch (Exception e)
+            {
+                AddToLogFile("ERROR", e.Message);
+            }
+            finally
+            {
+                if (textWriter != null)
+                    textWriter.Close();
             }
 
         }
