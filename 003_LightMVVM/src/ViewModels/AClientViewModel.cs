@@ -51,7 +51,11 @@ namespace LightMVVM.ViewModels
                 // A fresh proxy is made for each connect, because a closed or faulted WCF
                 // ClientBase cannot be opened again.
                 if (DrvCreator != null)
+                {
+                    if (Driver != null)
+                        Driver.Abort();
                     Driver = DrvCreator();
+                }
                 Driver.Endpoint.Address = new EndpointAddress(new Uri(String.Format("http://{0}/PM9000DatabaseService/Login", Host)),
                                                     EndpointIdentity.CreateDnsIdentity("calibrator"));
 
@@ -77,8 +81,7 @@ namespace LightMVVM.ViewModels
 			                     CurrentOperation = "Disconnecting";
 			                     Driver.Close();
 
-                                 _isConnected = false;
-                                 RaisePropertyChanged(() => IsConnected);
+                                 IsConnected = false;
 			                 },() =>
                                     {
 			                            AddToLogFile("ACTION","Disconnected.");
@@ -98,6 +101,13 @@ namespace LightMVVM.ViewModels
             {
                 if (Parent is AClientViewModel<T, I>) return ((AClientViewModel<T, I>)Parent).IsConnected;
                 return _isConnected;
+            }
+            // Like the other shared settings, a nested screen sets its parent's state.
+            private set
+            {
+                if (Parent is AClientViewModel<T, I>) ((AClientViewModel<T, I>)Parent).IsConnected = value;
+                else _isConnected = value;
+                RaisePropertyChanged(() => IsConnected);
             }
 		}
 
@@ -222,8 +232,7 @@ namespace LightMVVM.ViewModels
 	        if (AfterConnect != null) AfterConnect();
             // Flag is set after AfterConnect, so IsConnected is still false while that callback
             // runs.
-            _isConnected = true;
-	        RaisePropertyChanged(() => IsConnected);
+            IsConnected = true;
 	    }            
         #endregion
 	}

@@ -188,9 +188,11 @@ namespace LightMVVM.ViewModels
 			}
             else
             {
-                // Example line: "[14:05:09] ERROR: Timeout".
+                // Example line: "[14:05:09] ERROR: Timeout". The lock is the one the log is
+                // synchronized with, as RunOperation workers write it too.
                 string message1 = string.Format("[{0}] {1}: {2}", DateTime.Now.ToString("HH:mm:ss"), action, message);
-                _logFile.Add(message1);
+                lock (this)
+                    _logFile.Add(message1);
 
             }
 		}
@@ -386,6 +388,7 @@ namespace LightMVVM.ViewModels
             while (Commands.Any())
                 RemoveCommand(Commands.First());
             this.bw.Dispose();
+            GC.SuppressFinalize(this);
         }
 
         ~BaseViewModel()
