@@ -365,7 +365,7 @@ namespace PM5000ET.Core
         public static void Synchronize()
         {
             // The monitor clock is set from local time as "dd.MM.yyyy.HH.mm.ss".
-            var cmd = String.Format("P12,S,0,{0}",DateTime.Now.ToString("dd.MM.yyyy.HH.mm.ss"));
+            var cmd = String.Format("P12,S,0,{0}",DateTime.Now.ToString("dd.MM.yyyy.HH.mm.ss", System.Globalization.CultureInfo.InvariantCulture));
             ExecuteCommand(_daily.Channel, cmd);            
         }
         public static void StartDetectorsTest(IChanel ch)

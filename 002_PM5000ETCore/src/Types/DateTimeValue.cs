@@ -60,7 +60,7 @@ namespace PM5000ET.Core.Types
 
         public string GetArgument()
         {
-           return DateTime.Now.ToString(BDateFormat);
+           return DateTime.Now.ToString(BDateFormat, CultureInfo.InvariantCulture);
         }
 
         public void SetValue(string str)
