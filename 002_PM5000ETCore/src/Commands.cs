@@ -163,7 +163,7 @@ namespace PM5000ET.Core
             if (address == 7)
                 ((IChanel)sender).OnReceived -= ChOnOnReceived;
             if (pack.Reply.Equals("Er")) return;
-            _detectors.Add(byte.Parse(args[2]));
+            _detectors.Add(address);
         }
         #endregion
 
@@ -237,9 +237,8 @@ namespace PM5000ET.Core
         }
 
         #region Privates methods
-        private DataPack GetWriteCommand(ListCommandsRow command)
+        private DataPack GetWriteCommand(ListCommandsRow row)
         {
-            var row = command;
             if (!row.Write)
                 throw new DataException("Command can not be writen");
             string query = null;
@@ -253,18 +252,16 @@ namespace PM5000ET.Core
             var typecomm = (ReplyType)Enum.Parse(typeof(ReplyType), row.ReplyType, true);
             return new DataPack(query, typecomm, CommandMode.Write);
         }
-        private DataPack GetReadCommand(ListCommandsRow command)
+        private DataPack GetReadCommand(ListCommandsRow row)
         {
-            var row = command;
             if(!row.Read)
                 throw new DataException("Command can not be read");
             string query = string.Format("{0},G,{1}", row.Num, Address); 
             var typecomm = (ReplyType)Enum.Parse(typeof(ReplyType), row.ReplyType, true);
             return new DataPack(query, typecomm, CommandMode.Read);
         }
-        private DataPack GetExecCommand(ListCommandsRow command)
+        private DataPack GetExecCommand(ListCommandsRow row)
         {
-            var row = command;
             string query = string.Format("{0},S,{1}", row.Num, Address);
             var typecomm = (ReplyType)Enum.Parse(typeof(ReplyType), row.ReplyType, true);
             return new DataPack(query, typecomm, CommandMode.Exec);            
@@ -382,15 +379,15 @@ namespace PM5000ET.Core
         }
         public static void LongDwellMode(IChanel ch)
         {
-            ExecuteCommand(ch, String.Format("P400,S,0,{0}",1));
+            ExecuteCommand(ch, "P400,S,0,1");
         }
         public static void DetectionInMovingMode(IChanel ch)
         {
-            ExecuteCommand(ch, String.Format("P400,S,0,{0}",2));
+            ExecuteCommand(ch, "P400,S,0,2");
         }
         public static void NormalMode(IChanel ch)
         {
-            ExecuteCommand(ch, String.Format("P400,S,0,{0}",0));
+            ExecuteCommand(ch, "P400,S,0,0");
         } 
         public static void LongDwellMeasurement(IChanel ch)
         {
@@ -429,8 +426,7 @@ namespace PM5000ET.Core
                 throw new ArgumentException("Invalid file format");
             var unpacked = new byte[bufferLength];
             Array.Copy(buffer,unpacked,bufferLength);
-            buffer = unpacked;
-            var unpackedString = Encoding.ASCII.GetString(buffer);
+            var unpackedString = Encoding.ASCII.GetString(unpacked);
             var sarr = new[] {"\r\n"};
             var strs = unpackedString.Split(sarr, StringSplitOptions.RemoveEmptyEntries).ToList();
             var detectors = new Dictionary<string, List<string>>();

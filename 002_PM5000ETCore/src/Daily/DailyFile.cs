@@ -96,8 +96,7 @@ namespace PM5000ET.Core.Daily
 
         public string LogFileName
         {
-            // "yyy" gives at least three year digits, which for four-digit years is the full year.
-            get { return String.Format("Log_{0}.txt", DateTime.Now.ToString("yyy-MM-dd")); }
+            get { return String.Format("Log_{0}.txt", DateTime.Now.ToString("yyyy-MM-dd")); }
         }
 
         public IChanel Channel
