@@ -38,9 +38,9 @@ namespace LightMVVM.ViewModels
 		/// </summary>
 		public static void GetTools()
         {
-            // This local hides the static field, so templates build up here and are published only
-            // once the whole loop has finished.
-            var TOOL_TEMPLATES = new ResourceDictionary();
+            // Templates build up in a local and are published only once the whole loop has
+            // finished.
+            var templates = new ResourceDictionary();
 
             string[] files = Directory.GetFiles(BaseViewModel.TOOLS_PATH, "*.dll",
                                                      SearchOption.AllDirectories);
@@ -59,14 +59,14 @@ namespace LightMVVM.ViewModels
                                select x);
 
                 
-                TOOL_TEMPLATES.MergedDictionaries.Add(new ResourceDictionary() { Source = new Uri(string.Format("pack://application:,,,/{0};component/{1}", asm.GetName().Name,"Resources/Templates.xaml")) });
+                templates.MergedDictionaries.Add(new ResourceDictionary() { Source = new Uri(string.Format("pack://application:,,,/{0};component/{1}", asm.GetName().Name,"Resources/Templates.xaml")) });
                                                                                                  
             }
             // Replaces the whole collection, so bindings that hold the previous instance do not
             // see the new types.
             REESTR = new ObservableCollection<Type>(types);
 
-            BaseViewModel.TOOL_TEMPLATES = TOOL_TEMPLATES;
+            TOOL_TEMPLATES = templates;
 
         }
         #endregion
@@ -98,7 +98,7 @@ namespace LightMVVM.ViewModels
                                          // until it is signalled again.
                                          while (_log.Count != 0)
                                          {
-                                             lock (_log = this._log)
+                                             lock (_log)
                                                  
                                                  _logFile.Add(this._log.Dequeue());
                                          }
