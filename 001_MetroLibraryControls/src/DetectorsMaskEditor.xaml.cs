@@ -1,4 +1,3 @@
-using System.Windows;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -25,18 +24,9 @@ namespace MetroLibraryControls
                                             true,
                                             UpdateSourceTrigger.PropertyChanged));
 
-        /// <summary>
-        /// Reads the new collection or falls back to sixteen false values, but changes nothing on
-        /// the control.
-        /// </summary>
         private static void BoolMaskCallback(DependencyObject dependencyObject,
                                              DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
         {
-            var tempValue = new bool[16];
-            var resultBool = new ObservableCollection<bool>(tempValue);
-            if (dependencyPropertyChangedEventArgs.NewValue != null)
-                resultBool = (ObservableCollection<bool>) (dependencyPropertyChangedEventArgs.NewValue);
-            var depObject = (DetectorsMaskEditor) dependencyObject;
         }
 
         /// <summary>
@@ -45,7 +35,7 @@ namespace MetroLibraryControls
         /// </summary>
         public static readonly DependencyProperty BoolMaskProperty =
             DependencyProperty.Register("BoolMask", typeof (ObservableCollection<bool>), typeof (DetectorsMaskEditor),
-                                        new FrameworkPropertyMetadata(new ObservableCollection<bool>((new bool[16])),
+                                        new FrameworkPropertyMetadata(new ObservableCollection<bool>(new bool[16]),
                                                                       FrameworkPropertyMetadataOptions.BindsTwoWayByDefault,
                                                                       BoolMaskCallback,
                                                                       null,

@@ -29,7 +29,6 @@ namespace MetroLibraryControls
         }
 
         private static void Checking(DependencyObject depObj, DependencyPropertyChangedEventArgs args) {
-            TrueButton mainObj = (TrueButton)depObj;
         }
 
 
