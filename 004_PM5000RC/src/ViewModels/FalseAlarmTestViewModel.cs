@@ -30,12 +30,12 @@ namespace PM5000RC.ViewModels
 
             _daily.OnGetData += GetData;
 
-            var man = parent as HostFormViewModel;
+            var host = parent as HostFormViewModel;
             // Status view model is passed only when the parent is a HostFormViewModel; otherwise
             // null is given.
-            var stat = man != null ? man.StatusVM : null;
+            var status = host != null ? host.StatusVM : null;
             Model = new SettingPageDetailsViewModel(this,new Commands(Resources.FATFile, 0, 
-                Resources.FalseAlarmTestViewModel_FalseAlarmTestViewModel_FAT, daily.Channel), stat);
+                Resources.FalseAlarmTestViewModel_FalseAlarmTestViewModel_FAT, daily.Channel), status);
         }
 
         private void GetData(object o, AbstractDailyEvent abstractDailyEvent)

@@ -59,7 +59,7 @@ namespace PM5000RC.ViewModels
           }, () =>
           {
               // Failure path: OnClose tears down the channel and views, and Disconnect then runs
-              // only if the channel still reports Opened.
+              // only if the channel is still connected.
               this.AddToLogFile("ERROR", Resources.HostFormViewModel__channel_OnOpen_Connection_error_);
               this.OnClose(null, null);
               if (Disconnect.CanExecute(null))
@@ -75,7 +75,7 @@ namespace PM5000RC.ViewModels
             {
                 // A new command object is built on every read, so raising a change for Disconnect
                 // makes bindings fetch a fresh CanExecute state.
-                return new DelegateCommand(OnDisonnect, OnCanDisconnect);
+                return new DelegateCommand(OnDisconnect, OnCanDisconnect);
             }
         }
 
@@ -84,7 +84,7 @@ namespace PM5000RC.ViewModels
             return Channel != null && Channel.Status == ChanelStatus.Connected;
         }
 
-        private void OnDisonnect()
+        private void OnDisconnect()
         {
             RunOperation(() =>
             {

@@ -110,10 +110,10 @@ namespace PM5000RC.ViewModels
             _currentSettings.Profiles = list;
         }
 
-        private void _daily_OnGetData(object arg1, AbstractDailyEvent arg2)
+        private void _daily_OnGetData(object o, AbstractDailyEvent abstractDailyEvent)
         {
 
-            var mdata = arg2 as MDataEvent;
+            var mdata = abstractDailyEvent as MDataEvent;
             if (mdata == null)
                 return;
 
@@ -129,7 +129,7 @@ namespace PM5000RC.ViewModels
                         detVal.Value = mdata.Values[detVal.Index];
                         // A row is in alarm when its bit from the per-index mask table is set in
                         // the event status.
-                        detVal.Alarm = ((long)((AbstractDailyEvent)mdata).Status & OnlineGeneralViewModel.ALARM_INDEX_GAMMA[detVal.Index]) > 0;
+                        detVal.Alarm = (mdata.Status & OnlineGeneralViewModel.ALARM_INDEX_GAMMA[detVal.Index]) > 0;
                     }
                    
                     break;
@@ -138,7 +138,7 @@ namespace PM5000RC.ViewModels
                     foreach (var detVal in NValues)
                     {
                         detVal.Value = mdata.Values[detVal.Index];
-                        detVal.Alarm = ((long)((AbstractDailyEvent)mdata).Status & OnlineGeneralViewModel.ALARM_INDEX_NEUTRON[detVal.Index]) > 0;
+                        detVal.Alarm = (mdata.Status & OnlineGeneralViewModel.ALARM_INDEX_NEUTRON[detVal.Index]) > 0;
                     }
                     break;
             }

@@ -19,8 +19,8 @@ namespace PM5000RC.ViewModels
         #region Fields
 
         private TimeSpan _profileLength = TimeSpan.FromMinutes(5);
-        private TimeSpan _profileMaxLehgth = TimeSpan.FromMinutes(10);
-        private TimeSpan _profileMinLehgth = TimeSpan.FromSeconds(30);
+        private TimeSpan _profileMaxLength = TimeSpan.FromMinutes(10);
+        private TimeSpan _profileMinLength = TimeSpan.FromSeconds(30);
         private TimeSpan _bufferDepth = TimeSpan.FromMinutes(5);
         private uint _valueGridStep = 5;
         private uint _timeGridStep = 5;
@@ -57,9 +57,9 @@ namespace PM5000RC.ViewModels
             get { return _profileLength; }
             set
             {
-                // Values outside [ProfileMinLehgth, ProfileMaxLehgth] are ignored silently, with
+                // Values outside [ProfileMinLength, ProfileMaxLength] are ignored silently, with
                 // no change notification, so a bound control keeps showing its own value.
-                if (value < ProfileMinLehgth || value > ProfileMaxLehgth) return;
+                if (value < ProfileMinLength || value > ProfileMaxLength) return;
                 _profileLength = value;
                 // The buffer must hold at least one full profile, otherwise the left part of the
                 // chart could never fill; it is widened but never narrowed here.
@@ -261,9 +261,7 @@ namespace PM5000RC.ViewModels
                             wb.DrawLineAa(Convert.ToInt32(envTime), (int)ActualHeight, Convert.ToInt32(envTime), Convert.ToInt32(envValue), color);
                         }
                     
-                    var dw = new DrawingImage(drawingVisual.Drawing);
-                    
-                    return dw;
+                    return new DrawingImage(drawingVisual.Drawing);
                 }
             }
         }
@@ -316,30 +314,30 @@ namespace PM5000RC.ViewModels
                 RaisePropertyChanged(() => BufferDepth);
             }
         }
-        public TimeSpan ProfileMaxLehgth
+        public TimeSpan ProfileMaxLength
         {
-            get { return _profileMaxLehgth; }
+            get { return _profileMaxLength; }
             set
             {
-                _profileMaxLehgth = value;
-                RaisePropertyChanged(() => ProfileMaxLehgth);
+                _profileMaxLength = value;
+                RaisePropertyChanged(() => ProfileMaxLength);
             }
         }
 
-        public TimeSpan ProfileMinLehgth
+        public TimeSpan ProfileMinLength
         {
-            get { return _profileMinLehgth; }
+            get { return _profileMinLength; }
             set
             {
-                _profileMinLehgth = value;
-                RaisePropertyChanged(() => ProfileMinLehgth);
+                _profileMinLength = value;
+                RaisePropertyChanged(() => ProfileMinLength);
             }
         }
         #endregion
 
         #region Ctor
 
-        public ProfileViewModel(BaseViewModel parent, DailyFile daily, TypeChanel rChanel, int index,string dn)
+        public ProfileViewModel(BaseViewModel parent, DailyFile daily, TypeChanel rChanel, int index,string detectorName)
             : base(parent)
         {
             switch (rChanel)
@@ -353,7 +351,7 @@ namespace PM5000RC.ViewModels
             }
             _lineColor = Colors.LightGray;
             _textColor = Colors.WhiteSmoke;
-            DetectorName = dn;
+            DetectorName = detectorName;
             // Without a DailyFile the view model never subscribes and _buffer stays null, so the
             // chart shows only grid and labels; RChannel and Index also keep their defaults.
             if (daily == null) return;

@@ -47,7 +47,7 @@ namespace PM5000RC.Converters.Profile
 
                 // values[6] is the span mapped onto the whole xScale width; values[7] is the width
                 // of one event's triangle.
-                var changement = (TimeSpan) values[6];
+                var full = (TimeSpan) values[6];
                 var segment = (TimeSpan) values[7];
                 var beginTime = (DateTime) values[4];
                 var index = (int) values[5];
@@ -57,10 +57,10 @@ namespace PM5000RC.Converters.Profile
                 {
                     // X is the event's offset from begin time as a fraction of the full span,
                     // times the width in pixels.
-                    var x = (p.TimeLabel - beginTime).TotalMilliseconds/changement.TotalMilliseconds*xScale;
+                    var x = (p.TimeLabel - beginTime).TotalMilliseconds/full.TotalMilliseconds*xScale;
                     // Half width of the triangle base; e.g. segment 1 min of a 60 min span on 600
                     // px gives 5 px either side.
-                    var width = segment.TotalMilliseconds/changement.TotalMilliseconds*xScale/2;
+                    var width = segment.TotalMilliseconds/full.TotalMilliseconds*xScale/2;
                     var value = yScale;
                     // With a zero maximum every peak stays on the baseline, which avoids dividing
                     // by zero.
