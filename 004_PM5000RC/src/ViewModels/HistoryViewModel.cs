@@ -125,7 +125,7 @@ namespace PM5000RC.ViewModels
             SaveFileDialog sf = new SaveFileDialog();
                        
             sf.DefaultExt = ".CSV";
-            sf.AddExtension= (true);
+            sf.AddExtension = true;
             sf.Filter = "CSV file (*.CSV)|*.CSV";
             if (sf.ShowDialog() == true)
             {

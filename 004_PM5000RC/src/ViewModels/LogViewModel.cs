@@ -11,10 +11,7 @@ namespace PM5000RC.ViewModels
     {
         private List<string> _log;
 
-        /// <summary>
-        /// The parent argument is assigned to itself and then passed to the base class.
-        /// </summary>
-        public LogViewModel(List<string> log, BaseViewModel parent) : base(parent = parent)
+        public LogViewModel(List<string> log, BaseViewModel parent) : base(parent)
         {
             Log = log;
         }

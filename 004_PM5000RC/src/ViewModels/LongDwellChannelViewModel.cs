@@ -105,12 +105,12 @@ namespace PM5000RC.ViewModels
                     // An alarm event also carries measured values, so it overwrites MValue as a
                     // measurement event does.
                     item.MValue = alarmEvent.Values[item.Index];
-                    // The status is cast through ulong to long and masked with this row's bit mask
-                    // for the channel. The flag is set when the masked result is above zero.
+                    // The status is masked with this row's bit mask for the channel. The flag is set
+                    // when the masked result is above zero.
                     if (_type == TypeChanel.Gamma)
-                        item.Alarm = ((long)(ulong) abstractDailyEvent.Status & OnlineGeneralViewModel.ALARM_INDEX_GAMMA[item.Index]) > 0;
+                        item.Alarm = (abstractDailyEvent.Status & OnlineGeneralViewModel.ALARM_INDEX_GAMMA[item.Index]) > 0;
                     else
-                        item.Alarm = ((long)(ulong) abstractDailyEvent.Status & OnlineGeneralViewModel.ALARM_INDEX_NEUTRON[item.Index]) > 0; 
+                        item.Alarm = (abstractDailyEvent.Status & OnlineGeneralViewModel.ALARM_INDEX_NEUTRON[item.Index]) > 0; 
                 }
                 return;
             }

@@ -226,8 +226,7 @@ namespace PM5000RC.ViewModels.Configuration
             {
                 textReader = new System.IO.StringReader(Properties.Settings.Default.Setting);
                 var s = new XmlSerializer(typeof(ConnectionSettingsViewModel));
-                var csc = (ConnectionSettingsViewModel)s.Deserialize(textReader);
-                result = csc;
+                result = (ConnectionSettingsViewModel)s.Deserialize(textReader);
             }
             catch
             {

@@ -125,7 +125,7 @@ namespace PM5000RC.ViewModels.Configuration
         {
             // Each call builds a fresh channel from the current values; later edits do not reach
             // channels already created.
-            var chanel = new SerialChanel
+            return new SerialChanel
             {
                 Address = Port,
                 ConnectionTimeout = ConnectionTimeout,
@@ -133,8 +133,6 @@ namespace PM5000RC.ViewModels.Configuration
                 ReadTimeout = ReadTimeout,
                 WriteTimeout = WriteTimeout
             };
-
-            return chanel;
         }
 
         /// <summary>

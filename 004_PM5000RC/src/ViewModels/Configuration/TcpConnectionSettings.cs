@@ -147,7 +147,7 @@ namespace PM5000RC.ViewModels.Configuration
         /// </summary>
         public override IChanel GetChannel()
         {
-            var chanel = new TCPChanel
+            return new TCPChanel
             {
                 Address = IpAddress,
                 Port = Port,
@@ -156,7 +156,6 @@ namespace PM5000RC.ViewModels.Configuration
                 WriteTimeout = WriteTimeout,
                 CountRepeate = CountRepeate
             };
-            return chanel;
         }
 
         /// <summary>
