@@ -21,9 +21,6 @@ namespace PM5000RC.ViewModels
         #region Поля
 
         private BaseViewModel _selectedItem;
-        /// <summary>
-        /// Not used by the code shown here.
-        /// </summary>
         private readonly AutoResetEvent _are;
         private String _loginReason;
         private List<BConfiguration> _configuration;
@@ -295,7 +292,7 @@ namespace PM5000RC.ViewModels
             }
             catch (Exception)
             {
-                Console.WriteLine("UnLockModeVoid Error");
+                Console.WriteLine("LockModeVoid Error");
             }
         }
 

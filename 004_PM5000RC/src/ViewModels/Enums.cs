@@ -15,19 +15,19 @@ namespace PM5000RC.ViewModels
     {
         NoAlarm     = 0x0,
         GAlarm      = 0x01,
+        NAlarm      = 0x02,
         /// <summary>
         /// GNAlarm is the bitwise OR of GAlarm and NAlarm: 0x01 | 0x02 = 0x03.
         /// </summary>
-        NAlarm      = 0x02,
         GNAlarm     = 0x03,
     };
 
     public enum EChannels
     {
+        TCP = 0x0,
         /// <summary>
         /// RS232 takes the next implicit value, 1.
         /// </summary>
-        TCP = 0x0,
         RS232,
     }
 }

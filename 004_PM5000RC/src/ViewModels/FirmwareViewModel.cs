@@ -53,7 +53,7 @@ namespace PM5000RC.ViewModels
 
         #region Public Prop
 
-        public override string DisplayName {get { return Resources .DisplayNameFirmware; }}
+        public override string DisplayName {get { return Resources.DisplayNameFirmware; }}
 
         public string Description
         {
@@ -117,8 +117,8 @@ namespace PM5000RC.ViewModels
         {
             RunOperation(()=>
             {
-                // The event is reset per run; State signals it when a detector reports WriteOk or
-                // WriteError, letting the loop move to the next detector.
+                // The event is reset per run; State signals it when a detector reports Ok or Er,
+                // letting the loop move to the next detector.
                 _are.Reset();
                 foreach (var fromDet in Detectors.Where(x => x.Value))
                 {

@@ -187,7 +187,7 @@ namespace PM5000RC.ViewModels
 
         private bool OnCanWriteSelected()
         {
-            // Writing needs a READY channel and pending changes. It is also refused while the
+            // Writing needs a connected channel and pending changes. It is also refused while the
             // monitor is in DetectorTest, FalseTest or DetectorsRewrite mode. With no status view
             // model, the mode is not checked.
             return SelectedItem is Commands && ((Commands)SelectedItem).Channel.Status == ChanelStatus.Connected && ((Commands)SelectedItem).HasChanges() && (_status==null || (_status.Mode!=BMode.DetectorTest && _status.Mode!=BMode.FalseTest && _status.Mode != BMode.DetectorsRewrite));
@@ -215,7 +215,7 @@ namespace PM5000RC.ViewModels
                 if (Items.All(x =>x.Channel!=null) && Items.All(x => x.Channel.Status == ChanelStatus.Connected) && Items.Any(x => x.HasChanges() ))
                 {
                     // These are the same mode restrictions as for a single write. The other checks
-                    // require every channel to be READY and at least one command to have changes.
+                    // require every channel to be connected and at least one command to have changes.
                     return _status == null || (_status.Mode != BMode.DetectorTest && _status.Mode != BMode.FalseTest && _status.Mode != BMode.DetectorsRewrite);
                 }
             }
